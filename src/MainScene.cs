@@ -21,6 +21,7 @@ public static class MainScene
         // Inactive until every reference is set, as a loaded scene is when Awake runs.
         GameObject _root = new GameObject("MainInit");
         _root.SetActive(false);
+        Stretch(_root);
         MainInit _main = _root.AddComponent<MainInit>();
         _main.m_webSite = __webSite;
         _main.m_myGuidID = __myGuidID;
