@@ -346,8 +346,6 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         internal System.Threading.Tasks.Task m_task;
-
-        public bool isDone { get { return m_task.IsCompleted; } }
     }
 
     public class Coroutine : YieldInstruction
@@ -520,7 +518,6 @@ namespace UnityEngine
     //---------device-----------------
     public enum RuntimePlatform
     {
-        WindowsEditor,
         Android,
         IPhonePlayer,
     }

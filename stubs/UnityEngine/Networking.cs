@@ -62,7 +62,6 @@ namespace UnityEngine.Networking
         public string url;
         public string method = "GET";
         public DownloadHandler downloadHandler;
-        public long responseCode;
         public bool isNetworkError;
         public bool isHttpError;
         WWWForm m_form;
@@ -94,8 +93,7 @@ namespace UnityEngine.Networking
                 HttpResponseMessage _response = method == "POST"
                     ? await m_client.PostAsync(url, new FormUrlEncodedContent(m_form.m_fields))
                     : await m_client.GetAsync(url);
-                responseCode = (long)_response.StatusCode;
-                isHttpError = responseCode >= 400;
+                isHttpError = (int)_response.StatusCode >= 400;
                 if (downloadHandler != null)
                 {
                     downloadHandler.m_url = url;
