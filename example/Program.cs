@@ -15,13 +15,21 @@ public static class Program
         while ((_line = Console.ReadLine()) != null)
         {
             string[] _words = _line.Split(' ', 3);
-            if (_words[0] == "tap") Host.Tap(_words[1]);
-            else if (_words[0] == "type") Host.Type(_words[1], _words.Length > 2 ? _words[2] : "");
-            else if (_words[0] == "open") MainInit.PushCanvas(_words[1], _words.Length > 2 ? _words[2] : "");
-            else if (_words[0] == "wait") Host.Wait(float.Parse(_words[1]));
-            else continue;
-            Host.Run();
             Console.WriteLine("> " + _line);
+            try
+            {
+                if (_words[0] == "tap") Host.Tap(_words[1]);
+                else if (_words[0] == "type") Host.Type(_words[1], _words.Length > 2 ? _words[2] : "");
+                else if (_words[0] == "open") MainInit.PushCanvas(_words[1], _words.Length > 2 ? _words[2] : "");
+                else if (_words[0] == "wait") Host.Wait(float.Parse(_words[1]));
+                else throw new ArgumentException("commands: tap PATH, type PATH TEXT, open NAME TITLE, wait SECONDS");
+            }
+            catch (Exception _e)
+            {
+                Console.WriteLine(_e.Message);
+                continue;
+            }
+            Host.Run();
             Console.Write(Host.Dump());
         }
     }
