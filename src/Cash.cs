@@ -130,7 +130,7 @@ public class Cash : MonoBehaviour
         {
             DecodeJson _temp = _list.get<DecodeJson>(0);
             DecodeJson _tempg = _temp.get<DecodeJson>("_g");
-            SetTitle(float.Parse(_temp.get<string>("money")));
+            SetTitle(float.Parse(_temp.get<string>("money"), System.Globalization.CultureInfo.InvariantCulture));
             m_navBar.isVip = (_temp.get<string>("is_vip") == "Y");
             m_navBar.isNextDay = DateTime.Now.ToString("yyyyMMdd") != _temp.get<string>("login_date");
             m_navBar.isWechat = _tempg.get<string>("type").Contains("weixin");

@@ -121,7 +121,7 @@ public class CashJoin : MonoBehaviour
             DecodeJson _tempg = _temp.get<DecodeJson>("_g");
             m_navBar.isVip = (_temp.get<string>("is_vip") == "Y");
             m_navBar.isWechat = _tempg.get<string>("type").Contains("weixin");
-            SetTitle(float.Parse(_temp.get<string>("money_join")));
+            SetTitle(float.Parse(_temp.get<string>("money_join"), System.Globalization.CultureInfo.InvariantCulture));
         }
     }
 

@@ -185,6 +185,11 @@ public class Children : MonoBehaviour
     {
         if (Application.platform == RuntimePlatform.Android)
         {
+            // m_icon must be a Texture2D with read access, because EncodeToPNG reads its pixels.
+            // Engine calls such as this one and StartCoroutine stay on the Unity thread.
+            Texture2D t_img = m_icon as Texture2D;
+            byte[] t_thumb = t_img.EncodeToPNG();
+
             using (AndroidJavaClass t_jC = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
             {
                 // The share call is posted to the Android UI thread instead of being made from the
@@ -193,20 +198,16 @@ public class Children : MonoBehaviour
                 {
                     using (AndroidJavaClass t_jC2 = new AndroidJavaClass("com.ixtevia.jijibang.wxapi.WXEntryActivity"))
                     {
-                        // m_icon must be a Texture2D with read access, because EncodeToPNG reads
-                        // its pixels.
-                        Texture2D t_img = m_icon as Texture2D;
-
                         t_jC2.CallStatic("WechatShareWeb",
                             MainInit.GetAutoPageUrl("index&parentId=" + MainInit.GetMyGuidID()),
                             "给附近的人发传单广告",
                             "给附近的人发广告，还能抢红包赚零花，公司营销、商家推广、互联网产品广告、微商吸粉...",
-                            t_img.EncodeToPNG(),
+                            t_thumb,
                             0);
-
-                        StartCoroutine(ShareWebWaitForResult(30));
                     }
                 }));
+
+                StartCoroutine(ShareWebWaitForResult(30));
             }
         }
     }
@@ -218,19 +219,20 @@ public class Children : MonoBehaviour
             // The poster is saved to disk first, and the share then uses its path and bytes.
             SaveImage(delegate (string __path, byte[] __data)
             {
+                Texture2D t_img = m_icon as Texture2D;
+                byte[] t_thumb = t_img.EncodeToPNG();
+
                 using (AndroidJavaClass t_jC = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
                 {
                     t_jC.GetStatic<AndroidJavaObject>("currentActivity").Call("runOnUiThread", new AndroidJavaRunnable(() =>
                     {
                         using (AndroidJavaClass t_jC2 = new AndroidJavaClass("com.ixtevia.jijibang.wxapi.WXEntryActivity"))
                         {
-                            Texture2D t_img = m_icon as Texture2D;
-
-                            t_jC2.CallStatic("WechatShareImage", __path, __data, t_img.EncodeToPNG(), 0);
-
-                            StartCoroutine(ShareWebWaitForResult(30));
+                            t_jC2.CallStatic("WechatShareImage", __path, __data, t_thumb, 0);
                         }
                     }));
+
+                    StartCoroutine(ShareWebWaitForResult(30));
                 }
             });
         }
@@ -290,6 +292,7 @@ public class Children : MonoBehaviour
             
             t_print.SetPixels(t_codeX, t_codeY, t_codeW, t_codeH, t_codeScaled.GetPixels());
             t_print.Apply();
+            Destroy(t_codeScaled);
 
             string t_dir = "/sdcard/DCIM/Camera";
 
@@ -300,6 +303,7 @@ public class Children : MonoBehaviour
             }
 
             byte[] t_bytes = t_print.EncodeToJPG();
+            Destroy(t_print);
             // The name uses whole seconds from local time, so saves within the same second share
             // one file name.
             TimeSpan t_ts = DateTime.Now - new DateTime(1970, 1, 1, 0, 0, 0, 0);
@@ -321,8 +325,8 @@ public class Children : MonoBehaviour
     {
         // The server gives ratios as fractions, for example "0.05" becomes 5 for a 5% display. A
         // non-numeric string throws here.
-        float t_x5 = float.Parse(__x5) * 100;
-        float t_x6 = float.Parse(__x6) * 100;
+        float t_x5 = float.Parse(__x5, System.Globalization.CultureInfo.InvariantCulture) * 100;
+        float t_x6 = float.Parse(__x6, System.Globalization.CultureInfo.InvariantCulture) * 100;
 
         m_detail.value1.text = "每邀请1名好友进入平台，可增加" + __x1 + "个抢红包名额奖励。";
         // __x2 is the group size, and the join count is shown as progress toward it. VIP users see

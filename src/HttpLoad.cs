@@ -29,12 +29,14 @@ public class HttpLoad
 		while(_request.isHttpError || _request.isNetworkError)
 		{
 			yield return new WaitForSeconds(1);
+			_request.Dispose();
 			_request = UnityWebRequest.Post(__url, __data);
 			yield return _request.SendWebRequest();
 		}
 
 		if(__action != null)
 			__action(_request);
+		_request.Dispose();
 	}
 
 	public static IEnumerator DynGet(string __url, System.Action<UnityWebRequest> __action = null)
@@ -44,12 +46,14 @@ public class HttpLoad
 		while(_request.isHttpError || _request.isNetworkError)
 		{
 			yield return new WaitForSeconds(1);
+			_request.Dispose();
 			_request = UnityWebRequest.Get(__url);
 			yield return _request.SendWebRequest();
 		}
 
 		if(__action != null)
 			__action(_request);
+		_request.Dispose();
 	}
 
 	/// <summary>
@@ -102,6 +106,7 @@ public class HttpLoad
 				if(!m_cache.ContainsKey(__url))
 					m_cache.Add(__url, _newimg);
 			}
+			_request.Dispose();
 		}
         
 	}

@@ -121,9 +121,10 @@ public class InputFieldHelperer : MonoBehaviour, IPointerDownHandler, IPointerUp
 				_unityActivity.Call("runOnUiThread", new AndroidJavaRunnable(delegate(){
 					AndroidJavaObject _uiActivity = _unityActivity.Call<AndroidJavaObject>("getWindow");
 					// Runs on the Android UI thread; level 4 is set only after the flag is cleared
-					// there, so level 3 holds polling off until then.
+					// there, so level 3 holds polling off until then, and only if the edit has not
+					// ended meanwhile.
 					_uiActivity.Call("clearFlags", 512);
-					m_editLevel = 4;
+					System.Threading.Interlocked.CompareExchange(ref m_editLevel, 4, 3);
                 }));
 
 			}
@@ -169,12 +170,12 @@ public class InputFieldHelperer : MonoBehaviour, IPointerDownHandler, IPointerUp
 			{
 				if(Screen.fullScreen)
 				{
+					// Undoes the level-1 fullscreen here, and the flag cleared at level 2 on the UI
+					// thread.
+					Screen.fullScreen = false;
 					AndroidJavaObject _unityActivity = m_unity.GetStatic<AndroidJavaObject>("currentActivity");
 					_unityActivity.Call("runOnUiThread", new AndroidJavaRunnable(delegate(){
 						AndroidJavaObject _uiActivity = _unityActivity.Call<AndroidJavaObject>("getWindow");
-						// Undoes the level-1 fullscreen and the flag cleared at level 2, on the UI
-						// thread.
-						Screen.fullScreen = false;
 						_uiActivity.Call("addFlags", 512);
 	                }));
 				}
@@ -245,7 +246,9 @@ public class InputFieldHelperer : MonoBehaviour, IPointerDownHandler, IPointerUp
 
 	public void OnEndDrag(PointerEventData __data)
 	{
-		m_clickState = 0;
+		// A drag while editing returns to state 2, so the next tap does not save the moved field's
+		// position over the original.
+		m_clickState = m_input != null && m_input.interactable ? 2 : 0;
 
 		if(m_onEndDrag != null)
 			m_onEndDrag.Invoke(__data);

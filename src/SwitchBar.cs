@@ -34,6 +34,7 @@ public class SwitchBar : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
 	Color m_pointColor;
 
 	bool m_clickEn;
+	Coroutine m_clearClick;
 	System.Action<int> m_action;
 
 	//* touch			touch on anywhere of scrollrect, begin update 
@@ -107,10 +108,11 @@ public class SwitchBar : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
 			}
 			else
 			{
-				if(_pageCount == 4)
+				if(_pageCount == m_count + 1)
 				{
 					m_nowPos.x += _viewport.width * m_count;
 					m_scrollRect.content.anchoredPosition = m_nowPos;
+					_pageCount -= m_count;
 				}
 				m_xControl = m_step < 0;
 				m_target = VisiblePage(_pageCount);
@@ -153,8 +155,10 @@ public class SwitchBar : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
 	{
 		m_touchType = 1;
 
+		// Only the latest press's timer may clear the click.
 		m_clickEn = true;
-		StartCoroutine(ClearClick());
+		if(m_clearClick != null) StopCoroutine(m_clearClick);
+		m_clearClick = StartCoroutine(ClearClick());
 	}
 
 	public void OnPointerUp(PointerEventData __data)

@@ -95,12 +95,12 @@ public class ToolsEx : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Enables following the given target at the given distance.
+	/// Turns following the given target at the given distance on or off.
 	/// </summary>
 	public void SetKeeyBottom(bool __auto = false, RectTransform __target = null, float __faraway = 0)
 	{
 		m_keeybottom.target = __target;
 		m_keeybottom.faraway = __faraway;
-		m_keeybottom.auto = true;
+		m_keeybottom.auto = __auto;
 	}
 }

@@ -103,6 +103,19 @@ public class ControlTests
         Assert.Equal(-900, _bar.m_scrollRect.content.anchoredPosition.x);
         Host.Tap("Bar/Scroll");
         Assert.Equal(2, _clicked);
+
+        // With four pages, a release just past the last settles on the first; a quick second tap is a click.
+        _bar.m_count = 4;
+        Node<Image>("Point3", _bar.m_points);
+        _bar.m_scrollRect.content.anchoredPosition = new Vector2(-1550, 0);
+        Host.Tap("Bar/Scroll");
+        Host.Wait(0.1f);
+        Assert.Equal(-300, _bar.m_scrollRect.content.anchoredPosition.x);
+        _bar.OnPointerDown(new PointerEventData());
+        Host.Wait(0.14f);
+        _clicked = -1;
+        _bar.OnPointerUp(new PointerEventData());
+        Assert.Equal(0, _clicked);
     }
 
     [Fact]
@@ -171,6 +184,10 @@ public class ControlTests
         Host.Frame();
         Assert.Equal(-320, _tools.GetComponent<RectTransform>().anchoredPosition.y);
         _target.anchoredPosition = new Vector2(0, -50);
+        Host.Frame();
+        Assert.Equal(-270, _tools.GetComponent<RectTransform>().anchoredPosition.y);
+        _tools.SetKeeyBottom(false, _target, 20);
+        _target.anchoredPosition = new Vector2(0, 0);
         Host.Frame();
         Assert.Equal(-270, _tools.GetComponent<RectTransform>().anchoredPosition.y);
     }

@@ -144,6 +144,11 @@ public class PhoneTests
         Assert.Equal(new Vector2(0, -800), _helper.GetComponent<RectTransform>().anchoredPosition);
         Assert.Equal(0, UnityPlayer.currentActivity.getWindow().m_flags);
         Assert.Equal(new[] { "begin 533.3333", "show 533.3333", "show 533.3333" }, _events.Take(3));
+        // A drag while editing, then a tap, keeps the saved place.
+        _helper.OnBeginDrag(new PointerEventData());
+        _helper.OnEndDrag(new PointerEventData());
+        Host.Tap("Target/Field");
+        Host.Run();
 
         Host.Type("Target/Field", "你好");
         Host.Run();

@@ -81,7 +81,20 @@ namespace Phone
         public UnityPlayer mUnityPlayer = new UnityPlayer();
         Window m_window = new Window();
 
-        public void runOnUiThread(UnityEngine.AndroidJavaRunnable __runnable) { __runnable(); }
+        /// <summary>
+        /// Runs the runnable on a thread of its own, as the phone's UI thread, and waits for it; what it
+        /// throws ends only the runnable, and is logged.
+        /// </summary>
+        public void runOnUiThread(UnityEngine.AndroidJavaRunnable __runnable)
+        {
+            var _thread = new System.Threading.Thread(() =>
+            {
+                try { __runnable(); }
+                catch (Exception _e) { UnityEngine.Debug.Log(_e); }
+            });
+            _thread.Start();
+            _thread.Join();
+        }
         public Window getWindow() { return m_window; }
     }
 

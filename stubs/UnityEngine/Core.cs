@@ -131,6 +131,7 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator __routine)
         {
+            Host.MainThread("StartCoroutine");
             var _coroutine = new Coroutine(__routine, this);
             Host.m_coroutines.Add(_coroutine);
             _coroutine.Step();
@@ -531,7 +532,13 @@ namespace UnityEngine
     {
         public static int width = 1080;
         public static int height = 1920;
-        public static bool fullScreen;
+        static bool m_fullScreen;
+
+        public static bool fullScreen
+        {
+            get { return m_fullScreen; }
+            set { Host.MainThread("fullScreen"); m_fullScreen = value; }
+        }
     }
 
     public static class Input

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Text;
+using System.Threading;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
@@ -19,6 +20,7 @@ namespace UnityEngine
         internal static List<MonoBehaviour> m_behaviours = new List<MonoBehaviour>();
         internal static List<Coroutine> m_coroutines = new List<Coroutine>();
         static Dictionary<string, MethodInfo> m_methods = new Dictionary<string, MethodInfo>();
+        static Thread m_mainThread = Thread.CurrentThread;
 
         //---------player loop-----------------
         /// <summary>
@@ -69,6 +71,7 @@ namespace UnityEngine
         /// </summary>
         public static void Reset()
         {
+            m_mainThread = Thread.CurrentThread;
             foreach (Transform _root in m_roots.ToArray()) Object.Destroy(_root.gameObject);
             m_behaviours.Clear();
             m_coroutines.Clear();
@@ -82,6 +85,14 @@ namespace UnityEngine
             Phone.MediaScannerConnection.m_paths.Clear();
             Phone.WXEntryActivity.m_shares.Clear();
             Phone.WXEntryActivity.m_answer = true;
+        }
+
+        /// <summary>
+        /// As in Unity, engine calls made off the thread that runs the player loop throw.
+        /// </summary>
+        internal static void MainThread(string __name)
+        {
+            if (Thread.CurrentThread != m_mainThread) throw new InvalidOperationException(__name + " can only be called from the main thread.");
         }
 
         internal static void WakeTree(GameObject __gameObject)

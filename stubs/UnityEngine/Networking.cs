@@ -71,6 +71,14 @@ namespace UnityEngine.Networking
             url = __url;
         }
 
+        /// <summary>
+        /// Frees the request, and its download handler with it.
+        /// </summary>
+        public void Dispose()
+        {
+            downloadHandler = null;
+        }
+
         public static UnityWebRequest Get(string __url)
         {
             return new UnityWebRequest(__url) { downloadHandler = new DownloadHandlerBuffer() };

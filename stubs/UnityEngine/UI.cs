@@ -212,6 +212,7 @@ namespace UnityEngine
 
         public byte[] EncodeToPNG()
         {
+            Host.MainThread("EncodeToPNG");
             var _stream = new MemoryStream();
             new StbImageWriteSharp.ImageWriter().WritePng(Rgba(), m_width, m_height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, _stream);
             return _stream.ToArray();
